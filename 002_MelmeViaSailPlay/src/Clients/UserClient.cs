@@ -1,4 +1,5 @@
 using Clients.General.Enums;
+using Clients.SailPlay.Attributes;
 using Clients.SailPlay.Extensions;
 using Clients.SailPlay.Interfaces;
 using Clients.SailPlay.Models;
@@ -230,7 +231,7 @@ namespace Clients.SailPlay.Clients
                 if (requestParams != null)
                 {
                     requestParams.StoreDepartmentId = SailPlayConfig.StoreDepartmentId;
-                    request.AddParameterIfNotNull("params", JsonConvert.SerializeObject(requestParams));
+                    request.AddParameterIfNotNull("params", JsonConvert.SerializeObject(requestParams, ParameterContractResolver.Settings));
                 }
 
                 request.AddParameterIfNotNull(userId);

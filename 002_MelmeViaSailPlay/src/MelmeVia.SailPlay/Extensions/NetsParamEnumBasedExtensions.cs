@@ -3,6 +3,7 @@ using Clients.SailPlay.Params;
 using System;
 using System.Reflection;
 using System.Runtime.Serialization;
+using Clients.SailPlay.Attributes;
 
 namespace Clients.SailPlay.Extensions
 {
@@ -25,7 +26,7 @@ namespace Clients.SailPlay.Extensions
                 FieldInfo field = type.GetField(name);
                 if (field != null)
                 {
-                    EnumMemberAttribute attr = Attribute.GetCustomAttribute(field, typeof(EnumMemberAttribute)) as EnumMemberAttribute;
+                    ParamNameAttribute attr = Attribute.GetCustomAttribute(field, typeof(ParamNameAttribute)) as ParamNameAttribute;
                     if (attr != null)
                     {
                         return attr.Value;
