@@ -1,4 +1,3 @@
-using Plugin.App.Constants;
 using Plugin.App.Models.Configs;
 using Plugin.Sdk.Services;
 using Plugin.Sdk.Wpf.Services;
