@@ -70,7 +70,7 @@ public sealed class ClientJobTests(SailPlayServerFixture server)
         var added = Users.AddUserTags(Phone("79990000003"), new AddTagsParams { PurchaseType = PurchaseType.Offline }, ["VIP", "Terminal"]);
         Assert.Equal(["VIP", "Terminal"], added.Data!.Tags.Select(tag => tag.Name));
 
-        Assert.Equal(ResponceStatus.Ok, Users.RemoveUserTags(Phone("79990000003"), ["VIP"]).IsSuccessful ? ResponceStatus.Ok : ResponceStatus.Error);
+        Assert.True(Users.RemoveUserTags(Phone("79990000003"), ["VIP"]).IsSuccessful);
         Assert.Equal(["Terminal"], Users.GetUserTags("79990000003").Data!.Tags.Select(tag => tag.Name));
         Assert.Empty(Users.GetUserTags(Phone("79990000003"), ["VIP"]).Data!.Tags);
     }
