@@ -58,14 +58,13 @@ public sealed class PluginTests(SailPlayServerFixture server)
     [Fact]
     public void UpdateBrandName_CachesTheConfiguredDepartmentsBrand_AndNothingWhenItHasNone()
     {
+        var other = BasketService(Configuration("""{"FirstSailPlayAccount": {"StoreDepartmentId": "43"}}"""));
+        other.UpdateBrandName();
+        Assert.Equal("", other.GetSendingSettings().Brand);
+
         var service = BasketService(Configuration("""{"FirstSailPlayAccount": {"StoreDepartmentId": "42"}}"""));
         service.UpdateBrandName();
         Assert.Equal("Melme", service.GetSendingSettings().Brand);
-
-        var other = new SailPlayBasketService(Configuration("""{"FirstSailPlayAccount": {"StoreDepartmentId": "43"}}"""),
-            new LocalCacheService(new ClientContext(server.Config()).Cache), null!, new BasketClient(_context.Login, _context.Config, _context.Logger, _context.Cache, _context), _context.Logger);
-        other.UpdateBrandName();
-        Assert.Equal("", other.GetSendingSettings().Brand);
     }
 
     [Fact]
