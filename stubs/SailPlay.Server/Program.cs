@@ -108,13 +108,22 @@ public static class SailPlayServer
             p.ContainsKey(prefix + "user_id") || p.ContainsKey(prefix + "user_phone") ? Lookup(p, prefix) ?? throw new SailPlayException("User not found") : null;
         User NeedUser(Dictionary<string, string> p, string prefix = "") => FindUser(p, prefix) ?? throw new SailPlayException("User is not given");
         IEnumerable<Purchase> PurchasesOf(User user) => store.Purchases.Where(purchase => purchase.UserId == user.Id);
-        object UserAnswer(User user, bool info = false, bool history = false) => new
+        object UserAnswer(User user, bool info = false, bool history = false)
         {
-            status = "ok", id = user.Id, phone = user.Phone, first_name = user.FirstName, last_name = user.LastName, middle_name = user.MiddleName,
-            birth_date = user.BirthDate, sex = user.Sex, email = user.Email,
-            points = info ? new { confirmed = PurchasesOf(user).Sum(purchase => purchase.Points), unconfirmed = 0, spent = 0, spent_extra = 0, total = PurchasesOf(user).Sum(purchase => purchase.Points) } : null,
-            history = history ? PurchasesOf(user).Select(purchase => new { action = "purchase", action_date = purchase.Date, points_delta = purchase.Points, name = purchase.OrderNum }) : null
-        };
+            var earned = PurchasesOf(user).Sum(purchase => purchase.Points);
+            return new
+            {
+                status = "ok", id = user.Id, phone = user.Phone, first_name = user.FirstName, last_name = user.LastName, middle_name = user.MiddleName,
+                birth_date = user.BirthDate, sex = user.Sex, email = user.Email,
+                points = info ? new { confirmed = earned, unconfirmed = 0, spent = 0, spent_extra = 0, total = earned } : null,
+                history = history ? PurchasesOf(user).Select(purchase => new { action = "purchase", action_date = purchase.Date, points_delta = purchase.Points, name = purchase.OrderNum }) : null
+            };
+        }
+        void AddVars(User user, string json)
+        {
+            foreach (var pair in JsonSerializer.Deserialize<Dictionary<string, string>>(json)!)
+                user.Vars[pair.Key] = pair.Value;
+        }
         void Update(User user, Dictionary<string, string> p)
         {
             user.Phone = p.GetValueOrDefault("phone") ?? user.Phone;
@@ -123,16 +132,17 @@ public static class SailPlayServer
             user.BirthDate = p.GetValueOrDefault("birth_date") ?? user.BirthDate;
             user.Email = p.GetValueOrDefault("email") ?? user.Email;
             user.Sex = p.TryGetValue("sex", out var sex) ? int.Parse(sex) : user.Sex;
-            foreach (var pair in p.TryGetValue("custom_vars", out var vars) ? JsonSerializer.Deserialize<Dictionary<string, string>>(vars)! : [])
-                user.Vars[pair.Key] = pair.Value;
+            if (p.TryGetValue("custom_vars", out var vars))
+                AddVars(user, vars);
         }
         object TagsAnswer(IEnumerable<string> tags) => new { status = "ok", tags = tags.Select(tag => new { name = tag }) };
         List<string> SplitTags(Dictionary<string, string> p) => Need(p, "tags").Split(',', StringSplitOptions.TrimEntries | StringSplitOptions.RemoveEmptyEntries).ToList();
+        decimal Points(decimal price) => Math.Floor(price * rate);
         (Dictionary<string, Position> Cart, decimal Price, decimal Points) PriceCart(Dictionary<string, string> p)
         {
             var cart = JsonSerializer.Deserialize<Dictionary<string, Position>>(Need(p, "cart"))!;
             var price = cart.Values.Sum(position => position.price);
-            return (cart, price, Math.Floor(price * rate));
+            return (cart, price, Points(price));
         }
         object PromocodesAnswer(IEnumerable<JsonNode?> promocodes) => new { status = "ok", promocodes };
         IEnumerable<JsonNode?> Seeded(string name) => store.Seed[name]!.AsArray();
@@ -218,9 +228,7 @@ public static class SailPlayServer
         });
         Map("v2/users/custom-vars/add/", p =>
         {
-            var user = NeedUser(p);
-            foreach (var pair in JsonSerializer.Deserialize<Dictionary<string, string>>(Need(p, "vars"))!)
-                user.Vars[pair.Key] = pair.Value;
+            AddVars(NeedUser(p), Need(p, "vars"));
             return ok;
         });
         Map("v2/users/custom-vars/delete/", p => NeedUser(p).Vars.Remove(Need(p, "name")) ? ok : throw new SailPlayException("Custom var not found"));
@@ -248,7 +256,7 @@ public static class SailPlayServer
                 status = "ok", price, points,
                 cart = cart.ToDictionary(pair => pair.Key, pair => new
                 {
-                    pair.Value.sku, pair.Value.price, pair.Value.quantity, new_price = pair.Value.price, points = Math.Floor(pair.Value.price * rate)
+                    pair.Value.sku, pair.Value.price, pair.Value.quantity, new_price = pair.Value.price, points = Points(pair.Value.price)
                 })
             };
         });

@@ -41,8 +41,7 @@ namespace Clients.General.Extensions
         public static RestResponse<T> CachedExecute<T>(this RestClient client, RestRequest request, ILogger logger, IAppCache appCache,
             TimeSpan expires, string cacheKey = null, LoggingSettings loggingSettings = null)
         {
-            cacheKey ??= $"{client.Options.BaseUrl}{request.Method}:{request.Resource}?" +
-                         string.Join("&", request.Parameters.Select(parameter => $"{parameter.Name}={parameter.Value}"));
+            cacheKey ??= $"{client.Options.BaseUrl}{request.Method}:{request.Resource}?{JoinParameters(request)}";
 
             if (appCache.TryGetValue<RestResponse<T>>(cacheKey, out var cached))
             {
@@ -90,6 +89,9 @@ namespace Clients.General.Extensions
             }
         }
 
+        private static string JoinParameters(RestRequest request) =>
+            string.Join("&", request.Parameters.Select(parameter => $"{parameter.Name}={parameter.Value}"));
+
         private static void Log(RestClient client, RestRequest request, RestResponse response, ILogger logger, LoggingSettings settings)
         {
             if (logger == null)
@@ -126,7 +128,7 @@ namespace Clients.General.Extensions
                     break;
                 default:
                     logger.Information("{Method} {Resource} with {Parameters} answered {StatusCode}: {Content}", request.Method, resource,
-                        string.Join("&", request.Parameters.Select(parameter => $"{parameter.Name}={parameter.Value}")), (int)response.StatusCode, response.Content);
+                        JoinParameters(request), (int)response.StatusCode, response.Content);
                     break;
             }
         }
