@@ -75,6 +75,29 @@ public sealed class ClientRuleTests
         Assert.Equal(3, context.Items.Count);
         Assert.All(context.Items, item => Assert.NotNull(item.ResponseExceptionType));
     }
+
+    [Fact]
+    public void MonitoringMessageHandler_HandsOnAnAnswerThatIsNotJson()
+    {
+        var context = new ClientContext(new SailPlayConfig { Server = "http://localhost:9" });
+        var client = new RestClient(new RestClientOptions(context.Config.Server)
+        {
+            ConfigureMessageHandler = _ => new MonitoringMessageHandler(context.Logger, context) { InnerHandler = new ErrorPage() }
+        });
+
+        var response = client.Execute(new RestRequest("api/v2/users/info/"), context.Logger, null);
+
+        Assert.Equal(HttpStatusCode.BadGateway, response.StatusCode);
+        Assert.Equal("<html>Bad gateway</html>", response.Content);
+        Assert.Null(Assert.Single(context.Items).ResponseExceptionType);
+    }
+
+    /// <summary>A proxy in front of SailPlay that answers with its own HTML page.</summary>
+    private sealed class ErrorPage : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(HttpStatusCode.BadGateway) { RequestMessage = request, Content = new StringContent("<html>Bad gateway</html>") });
+    }
 }
 
 [Collection("SailPlay")]

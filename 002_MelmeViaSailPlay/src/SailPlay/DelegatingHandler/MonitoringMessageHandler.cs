@@ -41,7 +41,16 @@ namespace Clients.SailPlay.DelegatingHandler
                 var content = response.Content?.ReadAsStringAsync().ConfigureAwait(false).GetAwaiter().GetResult();
 
                 if (!string.IsNullOrWhiteSpace(content))
-                    resultContent = JsonConvert.DeserializeObject<BaseSailPlayResponceContent>(content);
+                {
+                    try
+                    {
+                        resultContent = JsonConvert.DeserializeObject<BaseSailPlayResponceContent>(content);
+                    }
+                    catch (JsonException)
+                    {
+                        // Ответ не в формате SailPlay (например, HTML-страница ошибки): передаётся дальше как есть
+                    }
+                }
             }
             catch (Exception e)
             {
