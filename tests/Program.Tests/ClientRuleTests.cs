@@ -134,4 +134,15 @@ public sealed class ClientServerRuleTests(SailPlayServerFixture server)
         Assert.All(_context.Items, item => Assert.Equal("OK", item.ResponseStatusCode));
         Assert.Equal([null, null, "SailPlayResponseException"], _context.Items.Select(item => item.ResponseExceptionType));
     }
+
+    [Fact]
+    public void TheLog_ShowsARequestsParameters_ButNotTheTokenNorTheLoginForm()
+    {
+        new BasketClient(_context.Login, _context.Config, _context.Logger, _context.Cache, _context).AddCategory("Soups", "log-soups");
+
+        var log = string.Join("\n", _context.Log);
+        Assert.Contains("name=Soups&sku=log-soups", log);
+        Assert.DoesNotContain(_context.Login.Login().Data.Token, log);
+        Assert.DoesNotContain("pin_code", log);
+    }
 }

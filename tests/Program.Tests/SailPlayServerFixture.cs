@@ -7,6 +7,8 @@ using Microsoft.Extensions.Caching.Memory;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
+using Serilog.Core;
+using Serilog.Events;
 using TerminalMonitoring.Sdk.Interfaces;
 using TerminalMonitoring.Sdk.Models;
 using Xunit;
@@ -40,14 +42,16 @@ public sealed class SailPlayServerFixture : IAsyncLifetime
 [CollectionDefinition("SailPlay")]
 public sealed class SailPlayCollection : ICollectionFixture<SailPlayServerFixture>;
 
-/// <summary>What a program hands to the clients: a cache, a logger and the monitoring service, here one that keeps the items.</summary>
-public sealed class ClientContext : IRequestItemProcessingService
+/// <summary>What a program hands to the clients: a cache, a logger and the monitoring service, here ones that keep the log and the items.</summary>
+public sealed class ClientContext : IRequestItemProcessingService, ILogEventSink
 {
     public ConcurrentQueue<RequestItem> Items { get; } = new();
 
     public IAppCache Cache { get; } = new CachingService(new MemoryCacheProvider(new MemoryCache(new MemoryCacheOptions())));
 
-    public ILogger Logger { get; } = new LoggerConfiguration().CreateLogger();
+    public ConcurrentQueue<string> Log { get; } = new();
+
+    public ILogger Logger { get; }
 
     public SailPlayConfig Config { get; }
 
@@ -56,8 +60,11 @@ public sealed class ClientContext : IRequestItemProcessingService
     public ClientContext(SailPlayConfig config)
     {
         Config = config;
+        Logger = new LoggerConfiguration().WriteTo.Sink(this).CreateLogger();
         Login = new LoginClient(config, Logger, Cache, this);
     }
 
     public void AcceptModel(RequestItem item) => Items.Enqueue(item);
+
+    public void Emit(LogEvent logEvent) => Log.Enqueue(logEvent.RenderMessage());
 }

@@ -90,7 +90,7 @@ namespace Clients.General.Extensions
         }
 
         private static string JoinParameters(RestRequest request) =>
-            string.Join("&", request.Parameters.Select(parameter => $"{parameter.Name}={parameter.Value}"));
+            string.Join("&", request.Parameters.Select(parameter => $"{parameter.Name}={(parameter.Name == "token" ? "***" : parameter.Value)}"));
 
         private static void Log(RestClient client, RestRequest request, RestResponse response, ILogger logger, LoggingSettings settings)
         {

@@ -91,7 +91,7 @@ namespace Clients.SailPlay.Clients
                     AppCache,
                     TimeSpan.FromHours(12),
                     GetLoginKey(),
-                    new LoggingSettings { SentryHandling = HandlingType.OnlyException });
+                    new LoggingSettings { LoggingFormat = LoggingType.ShortFormat, SentryHandling = HandlingType.OnlyException });
                 
                 if (response is null || response.Data?.Status is Enums.ResponceStatus.Error ||
                     response.IsSuccessStatusCode is false)
