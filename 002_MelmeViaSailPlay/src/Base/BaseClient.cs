@@ -28,7 +28,7 @@ namespace Clients.SailPlay.Base
 
         public IAppCache AppCache { get; private set; }
 
-        #region Elected .
+        #region Execute
 
         /// <summary>
         /// Функция отправляет запрос на выполнение

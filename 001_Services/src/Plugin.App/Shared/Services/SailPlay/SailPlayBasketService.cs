@@ -57,9 +57,7 @@ namespace Plugin.App.Services.SailPlay
                 if (departmentsResponce.Data?.Status == ResponceStatus.Ok)
                 {
                     var departments = departmentsResponce.Data.Departments;
-                    string attribute = "";
-
-                    attribute = departments?
+                    var attribute = departments?
                         .FirstOrDefault(x => x.Id == _configurationService.Get().FirstSailPlayAccount.StoreDepartmentId)?
                         .Attributes?
                         .FirstOrDefault(x => x.AttributeName == "brand")?
@@ -206,7 +204,7 @@ namespace Plugin.App.Services.SailPlay
                 var childProducts = parent.TryGetChildProducts()?.Where(item => item.IsActive);
                 if (childProducts != null)
                 {
-                    foreach (var childProduct in childProducts ?? Enumerable.Empty<IProduct>())
+                    foreach (var childProduct in childProducts)
                     {
                         try
                         {

@@ -56,7 +56,7 @@ namespace Plugin.App.Services.SailPlay
             }
 
             if (result.FirstSailPlayAccount?.Server != null &&
-                result.FirstSailPlayAccount.Server.TrimStart([]).StartsWith("http://"))
+                result.FirstSailPlayAccount.Server.TrimStart().StartsWith("http://"))
             {
                 result.FirstSailPlayAccount.Server = result.FirstSailPlayAccount.Server
                     .Replace("http://", "https://");
