@@ -231,7 +231,7 @@ namespace Clients.SailPlay.Clients
                 if (requestParams != null)
                 {
                     requestParams.StoreDepartmentId = SailPlayConfig.StoreDepartmentId;
-                    request.AddParameterIfNotNull("params", JsonConvert.SerializeObject(requestParams, ParameterContractResolver.Settings));
+                    request.AddParameterIfNotNull("params", JsonConvert.SerializeObject(requestParams));
                 }
 
                 request.AddParameterIfNotNull(userId);

@@ -1,5 +1,6 @@
 using Clients.SailPlay.Attributes;
 using Clients.SailPlay.Extensions;
+using Newtonsoft.Json;
 
 namespace Clients.SailPlay.Params
 {
@@ -11,21 +12,22 @@ namespace Clients.SailPlay.Params
         Online        
     }
 
+    [JsonObject(ItemNullValueHandling = NullValueHandling.Ignore)]
     public class AddTagsParams
     {
-        [Parameter("store_department_id")]
+        [JsonProperty("store_department_id")]
         public string StoreDepartmentId { get; set; }
-        [Parameter("store_department_external_id")]
+        [JsonProperty("store_department_external_id")]
         public string StoreDepartmentExternalId { get; set; }
-        [Parameter("supplier_external_id")]
+        [JsonProperty("supplier_external_id")]
         public string SupplierExternalId { get; set; }
-        [Parameter("section_id")]
+        [JsonProperty("section_id")]
         public string SectionId { get; set; }
-        [Parameter("contract_id")]
+        [JsonProperty("contract_id")]
         public string ContractId { get; set; }
-        [Parameter("merchant_id")]
+        [JsonProperty("merchant_id")]
         public string MerchantId { get; set; }
-        [Parameter("point_type")]
+        [JsonProperty("point_type")]
         public string PointType { get; set; }
 
         public PurchaseType? PurchaseType { get; set; }
