@@ -1,4 +1,4 @@
-// Stand-in for the SailPlay API, the loyalty service that the clients in 002_MelmeViaSailPlay call and that can't be had here.
+// Stand-in for the SailPlay API, the loyalty service that the clients in src/Clients.SailPlay call and that can't be had here.
 // Every endpoint the clients call, working on an in-memory store seeded from seed.json (shared/sailplay-api.md).
 // Settings: --urls, --DepartmentId, --DepartmentKey, --PinCode, and for https --CertFile, where the PEM of the
 // self-signed localhost certificate made at start is written (a client trusts it through SSL_CERT_FILE).
